@@ -63,7 +63,7 @@ namespace NationalInstruments.InstrumentStudio.ApplicationLauncher
                 using (var instrumentStudioSubKey = Registry.LocalMachine.OpenSubKey(NationalInstrumentRegistryKey))
                 {
                     var maxVersion = instrumentStudioSubKey?.GetSubKeyNames()
-                        .Where(subkey => subkey.StartsWith(InstrumentStudioRegistryKeyPrefix))
+                        .Where(subkey => subkey.StartsWith(InstrumentStudioRegistryKeyPrefix, StringComparison.OrdinalIgnoreCase))
                         .Select(subkey => subkey.Substring(InstrumentStudioRegistryKeyPrefix.Length))
                         .Max();
 
