@@ -60,9 +60,9 @@ namespace NationalInstruments.InstrumentStudio.ApplicationLauncher
 
             try
             {
-                using (var instrumentStudioSubKey = Registry.LocalMachine.OpenSubKey(NationalInstrumentRegistryKey))
+                using (var nationalInstrumentsKey = Registry.LocalMachine.OpenSubKey(NationalInstrumentRegistryKey))
                 {
-                    var maxVersion = instrumentStudioSubKey?.GetSubKeyNames()
+                    var maxVersion = nationalInstrumentsKey?.GetSubKeyNames()
                         .Where(subkey => subkey.StartsWith(InstrumentStudioRegistryKeyPrefix, StringComparison.OrdinalIgnoreCase))
                         .Select(subkey => subkey.Substring(InstrumentStudioRegistryKeyPrefix.Length))
                         .Max();
