@@ -134,8 +134,7 @@ namespace NationalInstruments.InstrumentStudio.ApplicationLauncher
                     parsedArguments += $"{argument} ";
                 }
             }
-            parsedArguments = parsedArguments.Trim();
-            return parsedArguments;
+            return parsedArguments.Trim();
         }
     }
 }
